@@ -851,7 +851,7 @@ namespace EvsaRio.WPF.ViewModels
             [DisplayName("Tube Part")]
             [PropertyOrder(19)]
             [ReadOnly(true)]
-            public string TubePart => this._file.TestSettings.PartToTest == SDK.Constants.PartToTest.FirstSection || this._file.TubeData.IsDual == 0 ? string.Empty : this._file.TestSettings.PartToTest == SDK.Constants.PartToTest.FirstHalf ? "First Half" : "Second Half";
+            public string TubePart => this._file.TestSettings.PartToTest == SDK.Constants.PartToTest.None || this._file.TubeData.IsDual == 0 ? string.Empty : this._file.TestSettings.PartToTest == SDK.Constants.PartToTest.FirstHalf ? "First Half" : "Second Half";
 
             /// <summary>
             /// Gets the measurements.

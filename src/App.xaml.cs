@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace EvsaRio.WPF
+{
+    public partial class App : Application
+    {
+    }
+}
