@@ -49,6 +49,8 @@ namespace MahApps.Metro.Controls.Dialogs
         private readonly ProgressBar _progress = new ProgressBar { Height = 12 };
         private readonly Button _cancel = new Button { Content = "Cancel", Margin = new Thickness(0, 8, 0, 0), HorizontalAlignment = HorizontalAlignment.Right };
 
+        private bool _closing;
+
         public bool IsCanceled { get; private set; }
 
         internal ProgressDialogController(Window owner, string title, string message)
@@ -60,6 +62,8 @@ namespace MahApps.Metro.Controls.Dialogs
             panel.Children.Add(_progress);
             panel.Children.Add(_cancel);
             _dialog = new Window { Title = title, Owner = owner, Content = panel, Width = 420, SizeToContent = SizeToContent.Height, WindowStartupLocation = WindowStartupLocation.CenterOwner, ResizeMode = ResizeMode.NoResize };
+            // As with a dialog inside the window, only the program closes it.
+            _dialog.Closing += (s, e) => e.Cancel = !_closing;
             _dialog.Show();
         }
 
@@ -71,6 +75,7 @@ namespace MahApps.Metro.Controls.Dialogs
 
         public Task CloseAsync()
         {
+            _closing = true;
             _dialog.Close();
             return Task.CompletedTask;
         }
