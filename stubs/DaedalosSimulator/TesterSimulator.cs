@@ -48,7 +48,7 @@ namespace DaedalosSimulator
         private Thread _reader;
 
         /// <summary>The pause between two readings of a sweep.</summary>
-        public int PointMilliseconds { get; set; } = 20;
+        private const int PointMilliseconds = 20;
 
         public TesterSimulator(string portName)
         {

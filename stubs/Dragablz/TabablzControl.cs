@@ -12,15 +12,11 @@ namespace Dragablz
 
     public class ItemActionCallbackArgs<TOwner> where TOwner : FrameworkElement
     {
-        public ItemActionCallbackArgs(Window window, TOwner owner, DragablzItem dragablzItem)
+        public ItemActionCallbackArgs(DragablzItem dragablzItem)
         {
-            Window = window;
-            Owner = owner;
             DragablzItem = dragablzItem;
         }
 
-        public Window Window { get; }
-        public TOwner Owner { get; }
         public DragablzItem DragablzItem { get; }
         public bool IsCancelled { get; private set; }
 
@@ -63,7 +59,7 @@ namespace Dragablz
             if (!(source is DragablzItem container))
                 return;
 
-            var args = new ItemActionCallbackArgs<TabablzControl>(Window.GetWindow(this), this, container);
+            var args = new ItemActionCallbackArgs<TabablzControl>(container);
             ClosingItemCallback?.Invoke(args);
             if (args.IsCancelled)
                 return;

@@ -20,8 +20,7 @@ namespace MahApps.Metro.SimpleChildWindow
     {
         public enum OverlayFillBehavior
         {
-            WindowContent,
-            FullWindow
+            WindowContent
         }
 
         /// <summary>

@@ -11,16 +11,11 @@ using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 
 namespace Xceed.Wpf.Toolkit.PropertyGrid
 {
+    /// <summary>
+    /// The property that an editor is asked for.
+    /// </summary>
     public class PropertyItem
     {
-        public PropertyItem(PropertyDescriptor propertyDescriptor, object value)
-        {
-            PropertyDescriptor = propertyDescriptor;
-            Value = value;
-        }
-
-        public PropertyDescriptor PropertyDescriptor { get; }
-        public object Value { get; }
     }
 
     public class PropertyGrid : UserControl
@@ -91,7 +86,7 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         {
             var editorType = property.Attributes[typeof(EditorAttribute)] is EditorAttribute editor ? Type.GetType(editor.EditorTypeName) : null;
             if (editorType != null && typeof(ITypeEditor).IsAssignableFrom(editorType))
-                return ((ITypeEditor)Activator.CreateInstance(editorType)).ResolveEditor(new PropertyItem(property, value));
+                return ((ITypeEditor)Activator.CreateInstance(editorType)).ResolveEditor(new PropertyItem());
             return new TextBlock { Text = value?.ToString() ?? string.Empty, TextWrapping = TextWrapping.Wrap };
         }
     }
