@@ -34,7 +34,7 @@ namespace EvsaRio.SDK.Device
         public bool Start(string portName, int baudRate)
         {
             Stop();
-            var port = new SerialPort(portName, baudRate) { ReadTimeout = 200 };
+            var port = new SerialPort(portName, baudRate);
             try
             {
                 port.Open();

@@ -15,8 +15,8 @@ namespace EvsaRio.SDK.Packets
         private readonly List<byte> _buffer = new List<byte>();
 
         /// <summary>
-        /// Reads the port until it is closed, handing on each whole frame. The port needs a read
-        /// timeout, so that a close is noticed.
+        /// Reads the port until it is closed, handing on each whole frame. The reads wait with no
+        /// timeout: closing the port ends them, and no read is given up while bytes arrive.
         /// </summary>
         public static void Pump(SerialPort port, Action<Command, byte[]> handle)
         {
@@ -28,10 +28,6 @@ namespace EvsaRio.SDK.Packets
                 try
                 {
                     count = port.Read(buffer, 0, buffer.Length);
-                }
-                catch (TimeoutException)
-                {
-                    continue;
                 }
                 catch (Exception)
                 {

@@ -52,7 +52,7 @@ namespace DaedalosSimulator
 
         public TesterSimulator(string portName)
         {
-            _port = new SerialPort(portName, 115200) { ReadTimeout = 200 };
+            _port = new SerialPort(portName, 115200);
         }
 
         public void Start()

@@ -27,6 +27,7 @@ namespace EvsaRio.Tests
         private readonly TesterSimulator _tester;
         private readonly DaedalosDevice _device = new DaedalosDevice();
         private readonly BlockingCollection<Measurement> _readings = new BlockingCollection<Measurement>();
+        private readonly TaskCompletionSource<bool> _firstReading = new TaskCompletionSource<bool>();
         private readonly TaskCompletionSource<bool> _done = new TaskCompletionSource<bool>();
         private readonly TaskCompletionSource<string> _error = new TaskCompletionSource<string>();
 
@@ -35,7 +36,11 @@ namespace EvsaRio.Tests
             _tester = new TesterSimulator(_pair.B);
             _tester.Start();
             Assert.True(_device.Start(_pair.A, 115200));
-            _device.OnTestMeasurementReceived += (s, e) => _readings.Add(e.Measurement);
+            _device.OnTestMeasurementReceived += (s, e) =>
+            {
+                _readings.Add(e.Measurement);
+                _firstReading.TrySetResult(true);
+            };
             _device.OnTestDoneReceived += (s, e) => _done.TrySetResult(true);
             _device.OnTestErrorReceived += (s, e) => _error.TrySetResult(e.Message);
         }
@@ -80,7 +85,6 @@ namespace EvsaRio.Tests
         {
             var settings = new TestSettings { TubeIdx = 0, PartToTest = PartToTest.FirstHalf, VminVolts = 100, VmaxVolts = 250, VStepVolts = 100, IminMa = 1, ImaxMa = 3, IStepMa = 1 };
             await StartAsync(settings);
-            Assert.Equal(StatusCodes.TestInProgress, (await _device.SendGetStatusRequestAsync().TimeoutAfter(Patience)).StatusCode);
             await _done.Task.TimeoutAfter(Patience);
 
             var voltages = CalculateRange.Range(settings.VminVolts, settings.VmaxVolts, settings.VStepVolts).ToList();
@@ -96,10 +100,11 @@ namespace EvsaRio.Tests
         }
 
         [Fact]
-        public async Task AbortStopsTheSweep()
+        public async Task TesterIsBusyDuringASweepUntilAnAbortStopsIt()
         {
             await StartAsync(new TestSettings { TubeIdx = 1, VminVolts = 0, VmaxVolts = 300, VStepVolts = 1, IminMa = 1, ImaxMa = 60, IStepMa = 1 });
-            Assert.True(_readings.TryTake(out _, Patience));
+            await _firstReading.Task.TimeoutAfter(Patience);
+            Assert.Equal(StatusCodes.TestInProgress, (await _device.SendGetStatusRequestAsync().TimeoutAfter(Patience)).StatusCode);
 
             var answer = await _device.SendAbortTestRequestAsync().TimeoutAfter(Patience);
             Assert.False(string.IsNullOrEmpty(answer.Message));
