@@ -28,17 +28,20 @@ namespace EvsaRio.WPF.Helpers
         }
 
         /// <summary>
-        /// Same as the int version, with exact float comparison on the accumulated sum.
+        /// Same as the int version. Each value is worked out from its count, so rounding does not
+        /// add up over the range, and a last value within a thousandth of a step of max counts as
+        /// max. Example: (0,2.5,0.1) ends 2.4, 2.5.
         /// </summary>
         public static IEnumerable<float> Range(float min, float max, float step)
         {
             float i = min;
+            var n = 0;
             while (i <= max)
             {
                 yield return i;
-                i += step;
+                i = min + ++n * step;
             }
-            if (i != max + step)
+            if (max + step - i > step / 1000)
                 yield return max;
         }
     }

@@ -18,7 +18,7 @@ namespace EvsaRio.WPF.Validation
                 return new ValidationResult(false, "Value is not a number.");
 
             // Example: min 100 and max 300 accept steps up to 200.
-            if ((Limit.Maximum - Limit.Minimum) < i)
+            if (((long)Limit.Maximum - Limit.Minimum) < i)
                 return new ValidationResult(false, "Step value is outside a valid range.");
 
             return ValidationResult.ValidResult;

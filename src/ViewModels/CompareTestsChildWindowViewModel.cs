@@ -173,7 +173,9 @@ namespace EvsaRio.WPF.ViewModels
                             string worksheetTitle;
                             if (file.Measurements != null)
                             {
-                                worksheetTitle = file.Title;
+                                // A sheet name holds at most 31 characters and none of :\/?*[],
+                                // and the count below may add up to four more.
+                                worksheetTitle = new string(file.Title.Where(c => ":\\/?*[]".IndexOf(c) < 0).Take(27).ToArray());
                                 // Sheet names are compared without regard to case; a repeated
                                 // title gets the running count added so Add does not fail on a
                                 // duplicate name.
@@ -211,14 +213,23 @@ namespace EvsaRio.WPF.ViewModels
                         }
 
                         // The file is written only once, after every sheet is filled.
-                        xlWorkbook.SaveAs(saveFileDialog.FileName);
+                        try
+                        {
+                            xlWorkbook.SaveAs(saveFileDialog.FileName);
+                        }
+                        catch
+                        {
+                            await DialogManager.ShowMessageAsync(this._mainWindowViewModel.Window, "Unexpected Error Occurred...", "An error occurred trying to save a file");
+                        }
                     }
                 }
             });
 
             this.SavePlotCommand = new Helpers.CommandBase(async (object s, ICommand e) =>
             {
-                if (Files == null || Files.Count == 0)
+                // Without a plot, which BuildPlot leaves null when the first run has no
+                // measurements, there is nothing to export.
+                if (Files == null || Files.Count == 0 || this.PlotModel == null)
                 {
                     return;
                 }
@@ -260,7 +271,14 @@ namespace EvsaRio.WPF.ViewModels
                             Background = OxyColor.FromRgb(37, 37, 37)
                         };
 
-                OxyPlot.Wpf.ExporterExtensions.ExportToFile(pngExporter, this.PlotModel, saveFileDialog.FileName);
+                try
+                {
+                    OxyPlot.Wpf.ExporterExtensions.ExportToFile(pngExporter, this.PlotModel, saveFileDialog.FileName);
+                }
+                catch
+                {
+                    await DialogManager.ShowMessageAsync(this._mainWindowViewModel.Window, "Unexpected Error Occurred...", "An error occurred trying to save a file");
+                }
             });
         }
         
@@ -475,19 +493,18 @@ namespace EvsaRio.WPF.ViewModels
             }
 
             // Each file becomes its sequence of Gm values, with a missing Gm read as 0, so every
-            // run contributes one value per measurement position to the comparison.
-            List<IEnumerable<float>> trannsposesMeasurementList = this.Files.Select(f => f.Measurements.Select(m => m.Gm ?? 0)).ToList();
+            // run contributes one value per measurement position to the comparison. A file with no
+            // measurement list gives an empty sequence.
+            List<IEnumerable<float>> trannsposesMeasurementList = this.Files.Select(f => f.Measurements?.Select(m => m.Gm ?? 0) ?? Enumerable.Empty<float>()).ToList();
             List<float> measurementErrorList = new List<float>();
             // The loop runs over the first file's measurement count, so that file sets how many
             // positions are compared.
             for (int i = 0; i < firstFile.Measurements.Count; i++)
             {
-                // Transposing turns per-file sequences into per-position groups; flattening and
-                // then skipping i * Files.Count and taking Files.Count picks out the values of all
-                // runs at position i. Example: with 3 runs and i = 2 this takes flattened items 6
-                // to 8. The slice only lines up while every run has the same number of
-                // measurements.
-                List<float> measurementList = MoreLinq.MoreEnumerable.Transpose(trannsposesMeasurementList).SelectMany(x => x).Skip(i * Files.Count).Take(Files.Count).ToList();
+                // Transposing turns per-file sequences into per-position groups; group i holds the
+                // values of all runs at position i. A run with fewer measurements is left out of
+                // the positions it lacks.
+                List<float> measurementList = MoreLinq.MoreEnumerable.Transpose(trannsposesMeasurementList).ElementAt(i).ToList();
 
                 measurementErrorList.Add(CalculateMeanSquareOfDifferences(measurementList));
             }
@@ -508,16 +525,16 @@ namespace EvsaRio.WPF.ViewModels
         /// <param name="numbers">The numbers.</param>
         public static float CalculateMeanSquareOfDifferences(IList<float> numbers)
         {
-            // With fewer than two values there is no pair to compare, so the error counts as 0 and
-            // that position adds nothing to the mismatch.
-            if (numbers.Count < 2)
+            // With fewer than two values there is no pair to compare, and with every value at 0
+            // (the largest is 0) all runs agree, so the error counts as 0 and that position adds
+            // nothing to the mismatch.
+            if (numbers.Count < 2 || numbers.Max() == 0)
             {
                 return 0;
             }
 
             // Each value is divided by the largest one so runs are compared by shape instead of
-            // absolute size. Example: 4, 5, 5 become 0.8, 1, 1. A largest value of 0 gives a
-            // division by zero, which float arithmetic turns into NaN or infinity.
+            // absolute size. Example: 4, 5, 5 become 0.8, 1, 1.
             List<float> normalizedNumbers =
                             numbers
                             .Select(x => x / numbers.Max())
@@ -827,7 +844,7 @@ namespace EvsaRio.WPF.ViewModels
             [Browsable(true)]
             [Description("The maximum voltage value in volts")]
             [DisplayName("Maximum Voltage")]
-            [PropertyOrder(17)]
+            [PropertyOrder(18)]
             [ReadOnly(true)]
             public string MaximumVoltage => this._file.TestSettings.VmaxVolts == -1 ? string.Empty : this._file.TestSettings.VmaxVolts + " V";
 
@@ -838,7 +855,7 @@ namespace EvsaRio.WPF.ViewModels
             [Browsable(true)]
             [Description("The voltage step value in volts")]
             [DisplayName("Voltage Step")]
-            [PropertyOrder(18)]
+            [PropertyOrder(19)]
             [ReadOnly(true)]
             public string StepVoltage => this._file.TestSettings.VStepVolts == -1 ? string.Empty : this._file.TestSettings.VStepVolts + " V";
 
@@ -849,7 +866,7 @@ namespace EvsaRio.WPF.ViewModels
             [Browsable(true)]
             [Description("The tested tube part")]
             [DisplayName("Tube Part")]
-            [PropertyOrder(19)]
+            [PropertyOrder(20)]
             [ReadOnly(true)]
             public string TubePart => this._file.TestSettings.PartToTest == SDK.Constants.PartToTest.None || this._file.TubeData.IsDual == 0 ? string.Empty : this._file.TestSettings.PartToTest == SDK.Constants.PartToTest.FirstHalf ? "First Half" : "Second Half";
 
@@ -862,7 +879,7 @@ namespace EvsaRio.WPF.ViewModels
             [Browsable(true)]
             [Description("The measurements collected from the test")]
             [DisplayName("Measurements")]
-            [PropertyOrder(20)]
+            [PropertyOrder(21)]
             [TypeConverter(typeof(ExpandableObjectConverter))]
             [ReadOnly(true)]
             public Helpers.MeasurementsCollection Measurements

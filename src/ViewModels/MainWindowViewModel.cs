@@ -158,6 +158,11 @@ namespace EvsaRio.WPF.ViewModels
                         //
                         if (_controller.IsCanceled)
                         {
+                            // The controller is cleared before the first await, so readings still
+                            // queued behind this one, and the done event, are ignored.
+                            var controller = _controller;
+                            _controller = null;
+
                             //
                             // Cancel test, manually.
                             //
@@ -166,8 +171,7 @@ namespace EvsaRio.WPF.ViewModels
                             //
                             // Clean-up.
                             //
-                            await _controller.CloseAsync();
-                            _controller = null;
+                            await controller.CloseAsync();
                             InTest = false;
                             NewTest = false;
                             // A cancelled test still becomes a tab holding the readings gathered
@@ -781,7 +785,15 @@ namespace EvsaRio.WPF.ViewModels
                         // Load daedalos file.
                         //
                         var file = new DaedalosFile();
-                        await file.LoadAsync(filename);
+                        try
+                        {
+                            await file.LoadAsync(filename);
+                        }
+                        catch
+                        {
+                            await DialogManager.ShowMessageAsync(Window, "Unexpected Error Occurred...", "An error occurred trying to open a file");
+                            continue;
+                        }
                         // Opened files are marked Open. Closing them asks nothing, and
                         // SaveDocumentCommand stays disabled for them.
                         var tab = new TabContent(TabContentType.Open, file.Title, new TestPage(Window, file));
@@ -847,7 +859,15 @@ namespace EvsaRio.WPF.ViewModels
                     {
                         return;
                     }
-                    await page.Model.File.SaveAsync(dlg.FileName);
+                    try
+                    {
+                        await page.Model.File.SaveAsync(dlg.FileName);
+                    }
+                    catch
+                    {
+                        await DialogManager.ShowMessageAsync(Window, "Unexpected Error Occurred...", "An error occurred trying to save a file");
+                        return;
+                    }
                     // Marking the tab Open turns off both the unsaved-close prompt and
                     // SaveDocumentCommand for it. TrimEnd strips every trailing '*', so a title
                     // that already ends in one loses it too. For example, "Tube*" shown as

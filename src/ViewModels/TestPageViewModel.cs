@@ -174,7 +174,7 @@ namespace EvsaRio.WPF.ViewModels
         [ReadOnly(true)]
         [Browsable(true)]
         [Category("Tube Information")]
-        [PropertyOrder(8)]
+        [PropertyOrder(9)]
         [DisplayName("Filament Maximum Current")]
         [Description("The maximum filament current")]
         public string FilamentMaxCur =>
@@ -183,7 +183,7 @@ namespace EvsaRio.WPF.ViewModels
         [ReadOnly(true)]
         [Browsable(true)]
         [Category("Tube Information")]
-        [PropertyOrder(9)]
+        [PropertyOrder(10)]
         [DisplayName("Maximum Cathode Current")]
         [Description("The maximum cathode current")]
         public string MaxCathodeMa =>
@@ -192,7 +192,7 @@ namespace EvsaRio.WPF.ViewModels
         [ReadOnly(true)]
         [Browsable(true)]
         [Category("Tube Information")]
-        [PropertyOrder(10)]
+        [PropertyOrder(11)]
         [DisplayName("Maximum Plate Voltage")]
         [Description("The maximum plate voltage")]
         public string MaxPlateVolts =>
@@ -201,7 +201,7 @@ namespace EvsaRio.WPF.ViewModels
         [ReadOnly(true)]
         [Browsable(true)]
         [Category("Tube Information")]
-        [PropertyOrder(11)]
+        [PropertyOrder(12)]
         [DisplayName("Maximum Power")]
         [Description("The maximum power in milliwatt")]
         public string MaxPwrMW =>
@@ -396,7 +396,17 @@ namespace EvsaRio.WPF.ViewModels
                             row++;
                         }
 
-                        workbook.SaveAs(saveFileDialog.FileName);
+                        try
+                        {
+                            workbook.SaveAs(saveFileDialog.FileName);
+                        }
+                        catch
+                        {
+                            await
+                                DialogManager.ShowMessageAsync(Window, @"Unexpected Error Occurred...",
+                                    @"An error occurred trying to save a file",
+                                    MessageDialogStyle.Affirmative);
+                        }
                     }
                 }
             });
@@ -431,12 +441,22 @@ namespace EvsaRio.WPF.ViewModels
                 if (!string.IsNullOrWhiteSpace(saveFileDialog.FileName))
                 {
                     // The image is always 600 by 400 pixels, whatever size the plot has on screen.
-                    new PngExporter
+                    try
                     {
-                        Width = 600,
-                        Height = 400,
-                        Background = OxyColor.FromRgb(37, 37, 37)
-                    }.ExportToFile(PlotModel, saveFileDialog.FileName);
+                        new PngExporter
+                        {
+                            Width = 600,
+                            Height = 400,
+                            Background = OxyColor.FromRgb(37, 37, 37)
+                        }.ExportToFile(PlotModel, saveFileDialog.FileName);
+                    }
+                    catch
+                    {
+                        await
+                            DialogManager.ShowMessageAsync(Window, @"Unexpected Error Occurred...",
+                                @"An error occurred trying to save a file",
+                                MessageDialogStyle.Affirmative);
+                    }
                 }
             });
         }

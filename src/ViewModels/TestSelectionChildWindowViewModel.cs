@@ -157,7 +157,8 @@ namespace EvsaRio.WPF.ViewModels
                     await _mainWindowViewModel.Window.ShowMessageAsync("Different Test Settings to Compare", "Please make sure that the tests selected to compare are using the same test settings in regards to voltage and current minimum, maximum and step values.");
                     return;
                 }
-                if (!selected.All(x => x.File.Measurements.Count == firstTest.File.Measurements.Count))
+                // A file with no measurement list counts as 0 measurements, as in the list above.
+                if (!selected.All(x => (x.File.Measurements?.Count ?? 0) == (firstTest.File.Measurements?.Count ?? 0)))
                 {
                     await _mainWindowViewModel.Window.ShowMessageAsync("Different Test Measurements to Compare", "Please make sure that the tests selected to compare are having the same measurement count.");
                     return;
