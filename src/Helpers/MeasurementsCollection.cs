@@ -173,9 +173,9 @@ namespace EvsaRio.WPF.Helpers
         {
             get
             {
-                var numot = _measurements[_index];
+                var measurement = _measurements[_index];
                 // Example: Number 7 shows "Measurement 007"; no number shows "Measurement ".
-                return $"Measurement {(numot.Number.HasValue ? numot.Number.Value.ToString("000") : string.Empty)}";
+                return $"Measurement {(measurement.Number.HasValue ? measurement.Number.Value.ToString("000") : string.Empty)}";
             }
         }
 
@@ -186,8 +186,8 @@ namespace EvsaRio.WPF.Helpers
                 // Current and Gm use "." and two decimals whatever the culture; Voltage uses its
                 // default ToString.
                 var info = new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = ".", NumberDecimalDigits = 2 };
-                var numot = _measurements[_index];
-                return $"Voltage: {(numot.Voltage.HasValue ? numot.Voltage.Value.ToString() : string.Empty)} {numot.VoltageUnit}, Current: {(numot.Current.HasValue ? numot.Current.Value.ToString("N", info) : string.Empty)} {numot.CurrentUnit}, Gm: {(numot.Gm.HasValue ? numot.Gm.Value.ToString("N", info) : string.Empty)} {numot.GmUnit}";
+                var measurement = _measurements[_index];
+                return $"Voltage: {(measurement.Voltage.HasValue ? measurement.Voltage.Value.ToString() : string.Empty)} {measurement.VoltageUnit}, Current: {(measurement.Current.HasValue ? measurement.Current.Value.ToString("N", info) : string.Empty)} {measurement.CurrentUnit}, Gm: {(measurement.Gm.HasValue ? measurement.Gm.Value.ToString("N", info) : string.Empty)} {measurement.GmUnit}";
             }
         }
 
@@ -197,8 +197,8 @@ namespace EvsaRio.WPF.Helpers
         public override object GetValue(object component)
         {
             var info = new System.Globalization.NumberFormatInfo { NumberDecimalSeparator = ".", NumberDecimalDigits = 2 };
-            var numot = _measurements[_index];
-            return $"Voltage: {(numot.Voltage.HasValue ? numot.Voltage.Value.ToString() : string.Empty)} {numot.VoltageUnit}, Current: {(numot.Current.HasValue ? numot.Current.Value.ToString("N", info) : string.Empty)} {numot.CurrentUnit}, Gm: {(numot.Gm.HasValue ? numot.Gm.Value.ToString("N", info) : string.Empty)} {numot.GmUnit}";
+            var measurement = _measurements[_index];
+            return $"Voltage: {(measurement.Voltage.HasValue ? measurement.Voltage.Value.ToString() : string.Empty)} {measurement.VoltageUnit}, Current: {(measurement.Current.HasValue ? measurement.Current.Value.ToString("N", info) : string.Empty)} {measurement.CurrentUnit}, Gm: {(measurement.Gm.HasValue ? measurement.Gm.Value.ToString("N", info) : string.Empty)} {measurement.GmUnit}";
         }
 
         public override bool IsReadOnly => false;
