@@ -495,7 +495,7 @@ namespace EvsaRio.WPF.ViewModels
             // Each file becomes its sequence of Gm values, with a missing Gm read as 0, so every
             // run contributes one value per measurement position to the comparison. A file with no
             // measurement list gives an empty sequence.
-            List<IEnumerable<float>> trannsposesMeasurementList = this.Files.Select(f => f.Measurements?.Select(m => m.Gm ?? 0) ?? Enumerable.Empty<float>()).ToList();
+            List<IEnumerable<float>> gmSequences = this.Files.Select(f => f.Measurements?.Select(m => m.Gm ?? 0) ?? Enumerable.Empty<float>()).ToList();
             List<float> measurementErrorList = new List<float>();
             // The loop runs over the first file's measurement count, so that file sets how many
             // positions are compared.
@@ -504,7 +504,7 @@ namespace EvsaRio.WPF.ViewModels
                 // Transposing turns per-file sequences into per-position groups; group i holds the
                 // values of all runs at position i. A run with fewer measurements is left out of
                 // the positions it lacks.
-                List<float> measurementList = MoreLinq.MoreEnumerable.Transpose(trannsposesMeasurementList).ElementAt(i).ToList();
+                List<float> measurementList = MoreLinq.MoreEnumerable.Transpose(gmSequences).ElementAt(i).ToList();
 
                 measurementErrorList.Add(CalculateMeanSquareOfDifferences(measurementList));
             }
