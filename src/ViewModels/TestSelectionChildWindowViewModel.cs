@@ -55,12 +55,12 @@ namespace EvsaRio.WPF.ViewModels
         {
             // One item per tab whose page has a model; a tab with null content or a null model is
             // skipped.
-            foreach (var page in _mainWindowViewModel.TabContents)
+            foreach (var tab in _mainWindowViewModel.TabContents)
             {
-                var tab = (Pages.TestPage) page.Content;
-                if (tab != null)
+                var page = (Pages.TestPage) tab.Content;
+                if (page != null)
                 {
-                    var model = tab.Model;
+                    var model = page.Model;
                     if (model != null)
                     {
                         // A file with no measurement list is shown as having 0 measurements.
